@@ -50,7 +50,7 @@ namespace Resto.Front.Api.MiveVia
                 this.stat = new Stat();
             });
 
-            PluginContext.Operations.AddButtonToPluginsMenu("Norvimex: Ввести пароль", callback =>
+            subscriptions.Push(PluginContext.Operations.AddButtonToPluginsMenu("Norvimex: Ввести пароль", callback =>
             {
                 var password = callback.Item1.ShowKeyboard("Введите пароль", "");
                 // An empty or blank entry keeps the previously stored hash.
@@ -60,11 +60,11 @@ namespace Resto.Front.Api.MiveVia
                     Properties.Settings.Default.PasswordHash = NewOlap.HashCode(password).ToLower();
                     Properties.Settings.Default.Save();
                 }
-            });
+            }));
 
-            PluginContext.Notifications.CashChequePrinting.Subscribe((x) => CashChequePrinting(x));
-            PluginContext.Notifications.ScreenChanged.Subscribe(this);
-            PluginContext.Notifications.OrderChanged.Subscribe(this);
+            subscriptions.Push(PluginContext.Notifications.CashChequePrinting.Subscribe((x) => CashChequePrinting(x)));
+            subscriptions.Push(PluginContext.Notifications.ScreenChanged.Subscribe(this));
+            subscriptions.Push(PluginContext.Notifications.OrderChanged.Subscribe(this));
             // Loads figures once at startup, before any receipt is printed.
             stat?.UpdateData();
         }
@@ -134,6 +134,30 @@ namespace Resto.Front.Api.MiveVia
         public void OnCompleted()
         {
 
+        }
+
+        /// <summary>
+        /// An order edit screen makes its order the current one and shows the window where CheckOrder allows it.
+        /// Any other screen clears the current order and hides the window.
+        /// </summary>
+        public void OnNext(IScreen value)
+        {
+            try
+            {
+                bool show = false;
+                current_order = Guid.Empty;
+                if (value is IOrderEditScreen screen)
+                {
+                    current_order = screen.Order.Id;
+                    show = CheckOrder(screen.Order);
+                }
+                _logger.Info($"Show: {show} {this.current_order}");
+                Application.Current.Dispatcher.Invoke(show ? m : n);
+            }
+            catch (Exception e)
+            {
+                _logger.Error("Error while handling screen changed event", e);
+            }
         }
 
         public void OnNext(EntityChangedEventArgs<IOrder> value)
