@@ -64,7 +64,7 @@ public static class BackOffice
     }
 
     /// <summary>Filters the orders, groups them by the row fields and computes each aggregate field per group.</summary>
-    public static string Report(List<JObject> orders, JObject request)
+    private static string Report(List<JObject> orders, JObject request)
     {
         IEnumerable<JObject> found = orders;
         foreach (var filter in ((JObject)request["filters"]).Properties())
@@ -79,10 +79,11 @@ public static class BackOffice
         var data = found.GroupBy(o => string.Join("\n", rowFields.Select(f => (string)o[f]))).Select(group =>
         {
             var row = new JObject();
+            var members = group.ToList();
             foreach (var field in rowFields)
-                row[field] = group.First()[field];
+                row[field] = members[0][field];
             foreach (var field in aggregateFields)
-                row[field] = Aggregate(group.ToList(), field);
+                row[field] = Aggregate(members, field);
             return row;
         });
         return new JObject { ["data"] = new JArray(data) }.ToString();
