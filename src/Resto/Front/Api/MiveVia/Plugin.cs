@@ -28,6 +28,7 @@ namespace Resto.Front.Api.MiveVia
             {
                 subscriptions.Pop().Dispose();
             }
+            Application.Current.Dispatcher.Invoke(() => stat?.Close());
             ShutdownUiDispatcher();
         }
 
@@ -70,6 +71,8 @@ namespace Resto.Front.Api.MiveVia
         }
 
         private Stat stat;
+        // Set when InitializeUiDispatcher started the application; a reused one is left to its owner.
+        private static bool ownsUiDispatcher;
 
         public ShortenedChequeExtensions CashChequePrinting(Guid orderId)
         {
@@ -113,6 +116,7 @@ namespace Resto.Front.Api.MiveVia
             // WPF needs a single-threaded apartment for its UI thread.
             uiThread.SetApartmentState(System.Threading.ApartmentState.STA);
             uiThread.Start();
+            ownsUiDispatcher = true;
             
             // Blocks until Application.Current and its dispatcher are ready. The event is disposed
             // only after this returns.
@@ -121,6 +125,7 @@ namespace Resto.Front.Api.MiveVia
 
         private static void ShutdownUiDispatcher()
         {
+            if (!ownsUiDispatcher) return;
             // Stopping the dispatcher ends app.Run. Join then waits for the UI thread to finish.
             Application.Current.Dispatcher.InvokeShutdown();
             Application.Current.Dispatcher.Thread.Join();
@@ -201,8 +206,9 @@ namespace Resto.Front.Api.MiveVia
         private static bool CheckOrder(IOrder value)
         {
             bool show = true;
-            // The price category comes from the terminal group of the first table's section.
-            var priceCategory = value.Tables[0].RestaurantSection.TerminalsGroup.PriceCategory;
+            // The price category comes from the terminal group of the first table's section;
+            // an order with no table has none.
+            var priceCategory = value.Tables.FirstOrDefault()?.RestaurantSection.TerminalsGroup.PriceCategory;
            
             foreach (var item_ in value.Items)
             {
@@ -412,8 +418,8 @@ namespace Resto.Front.Api.MiveVia
         public override int GetHashCode()
         {
             // Stays consistent with Equals because it also uses the ToString text. For example,
-            // hashes 10 and 21 average 15.5, which the cast truncates to 15.
-            return (int)this.data.Select(a => a.ToString().GetHashCode()).Average();
+            // hashes 10 and 21 average 15.5, which the cast truncates to 15. An empty list hashes to 0.
+            return (int)this.data.Select(a => a.ToString().GetHashCode()).DefaultIfEmpty().Average();
 
         }
     }
