@@ -157,7 +157,7 @@ namespace Resto.Front.Api.MiveVia
                     show = CheckOrder(screen.Order);
                 }
                 _logger.Info($"Show: {show} {this.current_order}");
-                Application.Current.Dispatcher.Invoke(show ? m : n);
+                Application.Current.Dispatcher.Invoke(show ? ShowStat : HideStat);
             }
             catch (Exception e)
             {
@@ -255,11 +255,11 @@ namespace Resto.Front.Api.MiveVia
             return show;
         }
 
-        private void m()
+        private void ShowStat()
         {
             stat?.Show();
         }
-        private void n()
+        private void HideStat()
         {
             stat?.Hide();
         }
