@@ -19,7 +19,7 @@ namespace Resto.Front.Api.MiveVia
         /// Dispose pops this stack, releasing entries in reverse order of registration.
         /// </summary>
         private readonly Stack<IDisposable> subscriptions;
-        private Guid current_order = Guid.Empty;
+        private Guid currentOrderId = Guid.Empty;
 
         [UsedImplicitly]
         public void Dispose()
@@ -150,13 +150,13 @@ namespace Resto.Front.Api.MiveVia
             try
             {
                 bool show = false;
-                current_order = Guid.Empty;
+                currentOrderId = Guid.Empty;
                 if (value is IOrderEditScreen screen)
                 {
-                    current_order = screen.Order.Id;
+                    currentOrderId = screen.Order.Id;
                     show = CheckOrder(screen.Order);
                 }
-                _logger.Info($"Show: {show} {this.current_order}");
+                _logger.Info($"Show: {show} {currentOrderId}");
                 Application.Current.Dispatcher.Invoke(show ? ShowStat : HideStat);
             }
             catch (Exception e)
@@ -172,15 +172,15 @@ namespace Resto.Front.Api.MiveVia
             try
             {
 
-                // Only changes to the order held in current_order are acted on. Others return
+                // Only changes to the order held in currentOrderId are acted on. Others return
                 // before the window is touched.
                 show = true;
-                if (value.Entity.Id != current_order)
+                if (value.Entity.Id != currentOrderId)
                     return;
                 // The window is hidden when any item carries or offers modifiers.
                 show = CheckOrder(value.Entity);
 
-                _logger.Info($"Show: {show} {this.current_order}");
+                _logger.Info($"Show: {show} {currentOrderId}");
 
                 // Show and Hide are marshalled to the UI thread that owns the window.
                 Application.Current.Dispatcher.Invoke(() =>
@@ -210,40 +210,40 @@ namespace Resto.Front.Api.MiveVia
             // an order with no table has none.
             var priceCategory = value.Tables.FirstOrDefault()?.RestaurantSection.TerminalsGroup.PriceCategory;
            
-            foreach (var item_ in value.Items)
+            foreach (var orderItem in value.Items)
             {
-                if (item_ is IOrderProductItem item)
+                if (orderItem is IOrderProductItem productItem)
                 {
-                    if (PluginContext.Operations.GetSimpleModifiers(item.Product, priceCategory).Count > 0)
+                    if (PluginContext.Operations.GetSimpleModifiers(productItem.Product, priceCategory).Count > 0)
                     {
                         _logger.Info("Modifier - hide");                        
                         show = false;
                         break;
                     }
-                    if (PluginContext.Operations.GetGroupModifiers(item.Product, priceCategory).Count > 0)
+                    if (PluginContext.Operations.GetGroupModifiers(productItem.Product, priceCategory).Count > 0)
                     {
                         _logger.Info("Modifier - hide");
                         show = false;
                         break;
                     }
                 }
-                if (item_ is IOrderCompoundItem citem)
+                if (orderItem is IOrderCompoundItem compoundItem)
                 {                   
                     // On a missing component the null-conditional Count gives null, and null > 0
                     // is false, so an absent component does not hide the window.
-                    if ((citem.CommonModifiers.Count > 0) || (citem.PrimaryComponent?.Modifiers.Count > 0) || (citem.SecondaryComponent?.Modifiers.Count > 0))
+                    if ((compoundItem.CommonModifiers.Count > 0) || (compoundItem.PrimaryComponent?.Modifiers.Count > 0) || (compoundItem.SecondaryComponent?.Modifiers.Count > 0))
                     {
                         _logger.Info("Modifier - hide");
                         show = false;
                         break;
                     }
-                    if ((citem.PrimaryComponent != null) && PluginContext.Operations.GetSimpleModifiers(citem.PrimaryComponent.Product, priceCategory).Count > 0)
+                    if ((compoundItem.PrimaryComponent != null) && PluginContext.Operations.GetSimpleModifiers(compoundItem.PrimaryComponent.Product, priceCategory).Count > 0)
                     {
                         _logger.Info("Modifier - hide");
                         show = false;
                         break;
                     }
-                    if ((citem.SecondaryComponent != null) && PluginContext.Operations.GetSimpleModifiers(citem.SecondaryComponent.Product, priceCategory).Count > 0)
+                    if ((compoundItem.SecondaryComponent != null) && PluginContext.Operations.GetSimpleModifiers(compoundItem.SecondaryComponent.Product, priceCategory).Count > 0)
                     {
                         _logger.Info("Modifier - hide");
                         show = false;
