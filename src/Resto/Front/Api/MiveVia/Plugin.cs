@@ -53,7 +53,7 @@ namespace Resto.Front.Api.MiveVia
 
             subscriptions.Push(PluginContext.Operations.AddButtonToPluginsMenu("Norvimex: Ввести пароль", callback =>
             {
-                var password = callback.Item1.ShowKeyboard("Введите пароль", "");
+                var password = callback.vm.ShowKeyboard("Введите пароль", "");
                 // An empty or blank entry keeps the previously stored hash.
                 if (!string.IsNullOrWhiteSpace(password))
                 {
@@ -63,7 +63,7 @@ namespace Resto.Front.Api.MiveVia
                 }
             }));
 
-            subscriptions.Push(PluginContext.Notifications.CashChequePrinting.Subscribe((x) => CashChequePrinting(x)));
+            subscriptions.Push(PluginContext.Notifications.CashChequePrinting.Subscribe(CashChequePrinting));
             subscriptions.Push(PluginContext.Notifications.ScreenChanged.Subscribe(this));
             subscriptions.Push(PluginContext.Notifications.OrderChanged.Subscribe(this));
             // Loads figures once at startup, before any receipt is printed.
@@ -174,7 +174,6 @@ namespace Resto.Front.Api.MiveVia
 
                 // Only changes to the order held in currentOrderId are acted on. Others return
                 // before the window is touched.
-                show = true;
                 if (value.Entity.Id != currentOrderId)
                     return;
                 // The window is hidden when any item carries or offers modifiers.
